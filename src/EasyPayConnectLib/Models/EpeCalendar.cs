@@ -1,0 +1,7 @@
+namespace EasyPayConnectLib.Models
+{
+    public class EpeCalendar
+    {
+        public string CalendarId { get; set; }
+    }
+}
