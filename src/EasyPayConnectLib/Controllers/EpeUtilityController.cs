@@ -1,12 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.Linq;
 using EasyPayConnectLib.Data;
 using EasyPayConnectLib.Models;
-using WebApiViewModels;
-using WebApiViewModels.PayrollViewModels;
-using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -18,7 +12,14 @@ namespace EasyPayConnectLib.Controllers
 
         public EpeSubRegistry GetSubRegistry(string regId, string subRegId)
         {
-            throw new NotImplementedException("issue 3");
+            return Query("select regproperty1, regproperty2, regproperty3, regproperty4 from subregistry " +
+                "where regid = ? and subregid = ?", r => new EpeSubRegistry
+                {
+                    RegProperty1 = r[0] as string,
+                    RegProperty2 = r[1] as string,
+                    RegProperty3 = r[2] as string,
+                    RegProperty4 = r[3] as string
+                }, regId, subRegId).FirstOrDefault();
         }
     }
 }

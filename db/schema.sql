@@ -1,0 +1,28 @@
+-- The payroll tables that the controllers read and write.
+create table if not exists essbatch (
+    essbatchsysid serial primary key,
+    essbatchrefid varchar(50),
+    essbatchtype varchar(50),
+    essbatchstatus int not null default 0,
+    essbatchmessage text,
+    essbatchdate timestamp
+);
+
+create table if not exists essbatchdetails (
+    essbatchdetailssysid serial primary key,
+    essbdbatchsysid int not null references essbatch,
+    essbdtablename varchar(50),
+    essbdepesysid int,
+    essbdstatus int,
+    essbdmessage text
+);
+
+create table if not exists subregistry (
+    regid varchar(50),
+    subregid varchar(50),
+    regproperty1 varchar(255),
+    regproperty2 varchar(255),
+    regproperty3 varchar(255),
+    regproperty4 varchar(255),
+    primary key (regid, subregid)
+);
