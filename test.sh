@@ -3,4 +3,5 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 bash db/setup.sh
+dotnet build stubs/EssWebApi/EssWebApi.csproj
 ODBCINI="$PWD/db/odbc.ini" dotnet test tests/EasyPayClientService.Tests

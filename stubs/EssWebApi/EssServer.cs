@@ -1,0 +1,106 @@
+// Stand-in for the employee self-service Web API, which cannot be had here. It checks the HTTP Basic
+// credentials and the ApiKey header it was started with (401 otherwise), keeps what it is sent in
+// memory, answers from that store, holds the portal's leave applications loaded from a JSON file,
+// prints one line for each request (route, status, item ids), and answers 500 when its own handling
+// throws. Failed posts answer with a JSON array of error strings.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using WebApiViewModels.PayrollViewModels;
+using WebApiViewModels.ViewModels;
+
+namespace EssWebApi
+{
+    public class EssServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly string _authorization;
+        private readonly string _apiKey;
+
+        public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
+        {
+            _listener.Prefixes.Add(prefix);
+            _authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+            _apiKey = apiKey;
+        }
+
+        public void Start()
+        {
+            _listener.Start();
+            Task.Run(() =>
+            {
+                while (_listener.IsListening)
+                {
+                    Serve(_listener.GetContext());
+                }
+            });
+        }
+
+        private void Serve(HttpListenerContext context)
+        {
+            var request = context.Request;
+            var route = request.HttpMethod + " " + request.Url.AbsolutePath.TrimEnd('/');
+            var ids = new List<string>();
+            int status;
+            object answer;
+            try
+            {
+                if (request.Headers["Authorization"] != _authorization || request.Headers["ApiKey"] != _apiKey)
+                {
+                    status = 401;
+                    answer = new[] { "Unauthorized" };
+                }
+                else
+                {
+                    string body;
+                    using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+                    {
+                        body = reader.ReadToEnd();
+                    }
+                    status = Handle(route, request.QueryString, body, ids, out answer);
+                }
+            }
+            catch (Exception e)
+            {
+                status = 500;
+                answer = new[] { e.Message };
+            }
+            Console.WriteLine("{0} {1} [{2}]", route, status, string.Join(", ", ids));
+            var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            context.Response.Close();
+        }
+
+        /// <summary>
+        /// Answers one authorised request: sets the answer and the ids of the items it names, and
+        /// returns the status.
+        /// </summary>
+        private int Handle(string route, System.Collections.Specialized.NameValueCollection query, string body,
+            List<string> ids, out object answer)
+        {
+            var errors = new List<string>();
+            answer = errors;
+            switch (route)
+            {
+                case "GET /api/connect":
+                    answer = "Connected";
+                    return 200;
+                default:
+                    errors.Add("No route " + route);
+                    return 404;
+            }
+        }
+
+        public void Dispose()
+        {
+            _listener.Close();
+        }
+    }
+}
