@@ -26,3 +26,15 @@ create table if not exists subregistry (
     regproperty4 varchar(255),
     primary key (regid, subregid)
 );
+
+create table if not exists codetable (
+    codetype varchar(50),
+    code varchar(50),
+    description varchar(255)
+);
+
+create table if not exists leavereason (
+    leavetype varchar(50),
+    leavereasoncode varchar(50),
+    leavereasondescription varchar(255)
+);

@@ -74,8 +74,9 @@ namespace EasyPayUtilLib
 
         public static void APIResponse(McsSaExitCode code, string errorMsg)
         {
-            Write(Stamp(code == McsSaExitCode.McsSaNoError ? "INFO" : "ERROR",
-                "Web API result: " + code + (string.IsNullOrEmpty(errorMsg) ? "" : ". " + errorMsg)), true);
+            var ok = code == McsSaExitCode.McsSaNoError;
+            Write(Stamp(ok ? "INFO" : "ERROR", "Web API result: " + (ok ? "McsSaNoError" : code.ToString()) +
+                (string.IsNullOrEmpty(errorMsg) ? "" : ". " + errorMsg)), true);
         }
 
         public static void LogFooter(string name, int total, int sent, int skipped, DateTime start)

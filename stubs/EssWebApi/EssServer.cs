@@ -22,6 +22,9 @@ namespace EssWebApi
         private readonly string _authorization;
         private readonly string _apiKey;
 
+        public readonly Dictionary<string, LookupView> Lookups = new Dictionary<string, LookupView>();
+        public readonly Dictionary<string, LeaveReasonView> LeaveReasons = new Dictionary<string, LeaveReasonView>();
+
         public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
         {
             _listener.Prefixes.Add(prefix);
@@ -92,10 +95,39 @@ namespace EssWebApi
                 case "GET /api/connect":
                     answer = "Connected";
                     return 200;
+                case "POST /api/lookups":
+                    return Keep(body, Lookups, x => x.Type + ":" + x.Code,
+                        x => string.IsNullOrEmpty(x.Code) ? "Code table item of type " + x.Type + " has no code" : null,
+                        ids, errors);
+                case "POST /api/leavereasons":
+                    return Keep(body, LeaveReasons, x => x.LeaveType + ":" + x.LeaveReasonCode,
+                        x => string.IsNullOrEmpty(x.LeaveReasonCode) ? "Leave reason of type " + x.LeaveType + " has no code" : null,
+                        ids, errors);
                 default:
                     errors.Add("No route " + route);
                     return 404;
             }
+        }
+
+        /// <summary>
+        /// Keeps each posted item under its key, replacing one of the same key; an item that error
+        /// names a fault of is not kept, and its error is answered with 400.
+        /// </summary>
+        private static int Keep<T>(string body, Dictionary<string, T> store, Func<T, string> key, Func<T, string> error,
+            List<string> ids, List<string> errors)
+        {
+            foreach (var item in JsonConvert.DeserializeObject<List<T>>(body))
+            {
+                var message = error(item);
+                if (message != null)
+                {
+                    errors.Add(message);
+                    continue;
+                }
+                store[key(item)] = item;
+                ids.Add(key(item));
+            }
+            return errors.Count == 0 ? 200 : 400;
         }
 
         public void Dispose()

@@ -1,12 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 using EasyPayConnectLib.Data;
-using EasyPayConnectLib.Models;
 using WebApiViewModels;
-using WebApiViewModels.PayrollViewModels;
 using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -16,9 +10,21 @@ namespace EasyPayConnectLib.Controllers
         {
         }
 
+        /// <summary>
+        /// One page of the leave reasons; page 1 holds the first size rows.
+        /// </summary>
         public PagedList<LeaveReasonView> GetLeaveReasons(int page, int size)
         {
-            throw new NotImplementedException("issue 5");
+            return new PagedList<LeaveReasonView>
+            {
+                Items = Query("select leavetype, leavereasoncode, leavereasondescription from leavereason " +
+                    "order by leavetype, leavereasoncode limit ? offset ?", r => new LeaveReasonView
+                    {
+                        LeaveType = r[0] as string,
+                        LeaveReasonCode = r[1] as string,
+                        LeaveReasonDescription = r[2] as string
+                    }, size, (page - 1) * size)
+            };
         }
     }
 }

@@ -1,12 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using EasyPayConnectLib.Data;
-using EasyPayConnectLib.Models;
-using WebApiViewModels;
-using WebApiViewModels.PayrollViewModels;
 using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -16,9 +10,13 @@ namespace EasyPayConnectLib.Controllers
         {
         }
 
+        /// <summary>
+        /// The rows of the payroll's code tables.
+        /// </summary>
         public List<LookupView> GetLookups()
         {
-            throw new NotImplementedException("issue 5");
+            return Query("select codetype, code, description from codetable order by codetype, code",
+                r => new LookupView { Type = r[0] as string, Code = r[1] as string, Description = r[2] as string });
         }
     }
 }
