@@ -38,3 +38,18 @@ create table if not exists leavereason (
     leavereasoncode varchar(50),
     leavereasondescription varchar(255)
 );
+
+create table if not exists publicholiday (
+    location varchar(50),
+    holidaydate date,
+    description varchar(255)
+);
+
+create table if not exists calendar (
+    calendarid varchar(50) primary key
+);
+
+create table if not exists leavepattern (
+    calendarid varchar(50) references calendar,
+    daysincycle int
+);

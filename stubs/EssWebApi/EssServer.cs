@@ -24,6 +24,8 @@ namespace EssWebApi
 
         public readonly Dictionary<string, LookupView> Lookups = new Dictionary<string, LookupView>();
         public readonly Dictionary<string, LeaveReasonView> LeaveReasons = new Dictionary<string, LeaveReasonView>();
+        public readonly Dictionary<string, PublicHolidayView> Holidays = new Dictionary<string, PublicHolidayView>();
+        public readonly Dictionary<string, WorkPatternView> WorkPatterns = new Dictionary<string, WorkPatternView>();
 
         public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
         {
@@ -103,6 +105,11 @@ namespace EssWebApi
                     return Keep(body, LeaveReasons, x => x.LeaveType + ":" + x.LeaveReasonCode,
                         x => string.IsNullOrEmpty(x.LeaveReasonCode) ? "Leave reason of type " + x.LeaveType + " has no code" : null,
                         ids, errors);
+                case "POST /api/publicholidays":
+                    return Keep(body, Holidays, x => x.Location + ":" + x.PublicHolidayDate.ToString("yyyy-MM-dd"),
+                        x => null, ids, errors);
+                case "POST /api/workpatterns":
+                    return Keep(body, WorkPatterns, x => x.PayrollReferenceId, x => null, ids, errors);
                 default:
                     errors.Add("No route " + route);
                     return 404;

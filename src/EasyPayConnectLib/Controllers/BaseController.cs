@@ -33,6 +33,14 @@ namespace EasyPayConnectLib.Controllers
             return cmd;
         }
 
+        /// <summary>
+        /// The placeholders of an "in (...)" list of count values.
+        /// </summary>
+        protected static string Placeholders(int count)
+        {
+            return string.Join(", ", Enumerable.Repeat("?", count));
+        }
+
         protected int Execute(string sql, params object[] args)
         {
             using (var cmd = Command(sql, args))

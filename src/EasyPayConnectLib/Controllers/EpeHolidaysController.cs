@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.Linq;
 using EasyPayConnectLib.Data;
-using EasyPayConnectLib.Models;
-using WebApiViewModels;
 using WebApiViewModels.PayrollViewModels;
-using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -16,9 +12,22 @@ namespace EasyPayConnectLib.Controllers
         {
         }
 
+        /// <summary>
+        /// The public holidays of the years in a comma list such as "2026,2027"; with no years, all.
+        /// </summary>
         public List<PublicHolidayView> GetHolidays(string years)
         {
-            throw new NotImplementedException("issue 6");
+            var yearList = string.IsNullOrWhiteSpace(years)
+                ? new object[0]
+                : years.Split(',').Select(y => (object)int.Parse(y)).ToArray();
+            return Query("select location, holidaydate, description from publicholiday" +
+                (yearList.Any() ? " where cast(extract(year from holidaydate) as int) in (" + Placeholders(yearList.Length) + ")" : "") +
+                " order by holidaydate, location", r => new PublicHolidayView
+                {
+                    Location = r[0] as string,
+                    PublicHolidayDate = Convert.ToDateTime(r[1]),
+                    PublicHolidayDescription = r[2] as string
+                }, yearList);
         }
     }
 }

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.Linq;
 using EasyPayConnectLib.Data;
 using EasyPayConnectLib.Models;
-using WebApiViewModels;
 using WebApiViewModels.PayrollViewModels;
-using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -18,12 +15,21 @@ namespace EasyPayConnectLib.Controllers
 
         public List<EpeCalendar> GetEPECalendars()
         {
-            throw new NotImplementedException("issue 6");
+            return Query("select calendarid from calendar order by calendarid",
+                r => new EpeCalendar { CalendarId = r[0] as string });
         }
 
+        /// <summary>
+        /// The leave pattern of each of those calendars that has one.
+        /// </summary>
         public List<WorkPatternView> GetLeavePatterns(List<EpeCalendar> calendars)
         {
-            throw new NotImplementedException("issue 6");
+            return Query("select calendarid, daysincycle from leavepattern where calendarid in (" +
+                Placeholders(calendars.Count) + ") order by calendarid", r => new WorkPatternView
+                {
+                    PayrollReferenceId = r[0] as string,
+                    DaysInCycle = Convert.ToInt32(r[1])
+                }, calendars.Select(c => (object)c.CalendarId).ToArray());
         }
     }
 }
