@@ -53,3 +53,15 @@ create table if not exists leavepattern (
     calendarid varchar(50) references calendar,
     daysincycle int
 );
+
+-- calendarid and calendarfrom: the employee's leave pattern and the date from which it holds;
+-- essbatchsysid: the batch that sent the employee.
+create table if not exists employee (
+    employeesysid int primary key,
+    employeeid varchar(20),
+    employeename varchar(100),
+    cessationdate date,
+    calendarid varchar(50),
+    calendarfrom date,
+    essbatchsysid int
+);

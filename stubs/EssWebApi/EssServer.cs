@@ -26,6 +26,9 @@ namespace EssWebApi
         public readonly Dictionary<string, LeaveReasonView> LeaveReasons = new Dictionary<string, LeaveReasonView>();
         public readonly Dictionary<string, PublicHolidayView> Holidays = new Dictionary<string, PublicHolidayView>();
         public readonly Dictionary<string, WorkPatternView> WorkPatterns = new Dictionary<string, WorkPatternView>();
+        public readonly Dictionary<string, EmployeeView> Employees = new Dictionary<string, EmployeeView>();
+        public readonly Dictionary<string, EmployeeWorkPatternView> EmployeeWorkPatterns =
+            new Dictionary<string, EmployeeWorkPatternView>();
 
         public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
         {
@@ -110,10 +113,36 @@ namespace EssWebApi
                         x => null, ids, errors);
                 case "POST /api/workpatterns":
                     return Keep(body, WorkPatterns, x => x.PayrollReferenceId, x => null, ids, errors);
+                case "POST /api/employees":
+                    var response = new EmployeeResponseView();
+                    foreach (var employee in JsonConvert.DeserializeObject<List<EmployeeView>>(body))
+                    {
+                        var result = new EmployeeResultView { IdEmployee = employee.IdEmployee };
+                        if (string.IsNullOrEmpty(employee.EmpCode) || string.IsNullOrEmpty(employee.EmployeeName))
+                        {
+                            result.Errors.Add("Employee " + employee.IdEmployee + " needs an EmpCode and a name");
+                        }
+                        else
+                        {
+                            Employees[employee.IdEmployee.ToString()] = employee;
+                        }
+                        response.Employees.Add(result);
+                        ids.Add(employee.IdEmployee.ToString());
+                    }
+                    answer = response;
+                    return 200;
+                case "POST /api/employeeworkpatterns":
+                    return Keep(body, EmployeeWorkPatterns, x => x.EmployeeCode,
+                        x => UnknownEmployee(x.EmployeeCode), ids, errors);
                 default:
                     errors.Add("No route " + route);
                     return 404;
             }
+        }
+
+        private string UnknownEmployee(string code)
+        {
+            return Employees.ContainsKey(code) ? null : "Employee " + code + " is not held by the portal";
         }
 
         /// <summary>

@@ -34,11 +34,26 @@ namespace EasyPayConnectLib.Controllers
         }
 
         /// <summary>
-        /// The placeholders of an "in (...)" list of count values.
+        /// The placeholders of an "in (...)" list of count values; with none, a list that matches nothing.
         /// </summary>
         protected static string Placeholders(int count)
         {
-            return string.Join(", ", Enumerable.Repeat("?", count));
+            return count == 0 ? "null" : string.Join(", ", Enumerable.Repeat("?", count));
+        }
+
+        /// <summary>
+        /// The employees that the condition (a where clause and what follows it) selects.
+        /// </summary>
+        protected List<EpeEmployee> GetEpeEmployees(string condition, params object[] args)
+        {
+            return Query("select employeesysid, employeeid, employeename, cessationdate from employee " + condition,
+                r => new EpeEmployee
+                {
+                    EmployeeSysId = Convert.ToInt32(r[0]),
+                    EmployeeId = r[1] as string,
+                    EmployeeName = r[2] as string,
+                    CessationDate = r[3] as DateTime?
+                }, args);
         }
 
         protected int Execute(string sql, params object[] args)

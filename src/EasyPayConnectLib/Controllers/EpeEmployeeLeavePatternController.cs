@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using System.Linq;
 using EasyPayConnectLib.Data;
-using EasyPayConnectLib.Models;
-using WebApiViewModels;
 using WebApiViewModels.PayrollViewModels;
-using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -16,9 +12,19 @@ namespace EasyPayConnectLib.Controllers
         {
         }
 
+        /// <summary>
+        /// The calendar of each of those employees that has one, and the date from which it holds.
+        /// </summary>
         public List<EmployeeWorkPatternView> GetEmployeeLeavePatterns(List<string> sysIds)
         {
-            throw new NotImplementedException("issue 7");
+            return Query("select employeesysid, calendarid, calendarfrom from employee where employeesysid in (" +
+                Placeholders(sysIds.Count) + ") and calendarid is not null order by employeesysid",
+                r => new EmployeeWorkPatternView
+                {
+                    EmployeeCode = r[0].ToString(),
+                    WorkPatternReferenceId = r[1] as string,
+                    EffectiveDate = Convert.ToDateTime(r[2])
+                }, sysIds.Select(id => (object)int.Parse(id)).ToArray());
         }
     }
 }
