@@ -55,7 +55,7 @@ create table if not exists leavepattern (
 );
 
 -- calendarid and calendarfrom: the employee's leave pattern and the date from which it holds;
--- essbatchsysid: the batch that sent the employee.
+-- essbatchsysid: the batch that sent the employee; leavebatchsysid: the batch that sent its leave balances.
 create table if not exists employee (
     employeesysid int primary key,
     employeeid varchar(20),
@@ -63,5 +63,23 @@ create table if not exists employee (
     cessationdate date,
     calendarid varchar(50),
     calendarfrom date,
-    essbatchsysid int
+    essbatchsysid int,
+    leavebatchsysid int
+);
+
+-- The leave balance of an employee's leave type as at balancedate.
+create table if not exists leavebalance (
+    employeesysid int references employee,
+    leavecode varchar(10),
+    balancedate date,
+    preentdays numeric(12, 4) not null default 0,
+    postentdate date,
+    postentdays numeric(12, 4) not null default 0,
+    postenthours numeric(12, 4) not null default 0,
+    postprodate date,
+    postprodays numeric(12, 4) not null default 0,
+    takenhours numeric(12, 4) not null default 0,
+    defpostenthours numeric(12, 4) not null default 0,
+    unprocesseddays numeric(12, 4) not null default 0,
+    unprocessedhours numeric(12, 4) not null default 0
 );

@@ -533,9 +533,9 @@ namespace EasyPayClientService
                     e.UnprocessedHours
                 }));
             }
-            // Drops the final line break that AppendLine added. On Windows that break is the
-            // two-character "\r\n". The header line guarantees there is at least one to remove.
-            sb.Remove(sb.Length - 2, 2);
+            // Drops the final line break that AppendLine added, which is Environment.NewLine. The
+            // header line guarantees there is at least one to remove.
+            sb.Remove(sb.Length - Environment.NewLine.Length, Environment.NewLine.Length);
 
             return sb.ToString();
         }

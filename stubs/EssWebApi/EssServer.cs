@@ -29,6 +29,8 @@ namespace EssWebApi
         public readonly Dictionary<string, EmployeeView> Employees = new Dictionary<string, EmployeeView>();
         public readonly Dictionary<string, EmployeeWorkPatternView> EmployeeWorkPatterns =
             new Dictionary<string, EmployeeWorkPatternView>();
+        public readonly Dictionary<string, EmployeeLeaveForecastView> LeaveBalances =
+            new Dictionary<string, EmployeeLeaveForecastView>();
 
         public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
         {
@@ -134,6 +136,9 @@ namespace EssWebApi
                 case "POST /api/employeeworkpatterns":
                     return Keep(body, EmployeeWorkPatterns, x => x.EmployeeCode,
                         x => UnknownEmployee(x.EmployeeCode), ids, errors);
+                case "POST /api/leavebalances":
+                    return Keep(body, LeaveBalances, x => x.EmpCode + ":" + x.LeaveCode, x => UnknownEmployee(x.EmpCode),
+                        ids, errors);
                 default:
                     errors.Add("No route " + route);
                     return 404;

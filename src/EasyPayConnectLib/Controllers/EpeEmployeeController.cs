@@ -53,7 +53,11 @@ namespace EasyPayConnectLib.Controllers
 
         public PagedList<WeEmployeeBasicView> GetWeEmployeesBasic(List<string> sysIds, int page, int size)
         {
-            throw new NotImplementedException("issue 8");
+            return new PagedList<WeEmployeeBasicView>
+            {
+                Items = GetEmployeePage(sysIds, page, size).Select(emp => new WeEmployeeBasicView { Id = emp.EmployeeSysId })
+                    .ToList()
+            };
         }
 
         /// <summary>
