@@ -83,3 +83,27 @@ create table if not exists leavebalance (
     unprocesseddays numeric(12, 4) not null default 0,
     unprocessedhours numeric(12, 4) not null default 0
 );
+
+-- A pay report: its pay period and pay date.
+create table if not exists batchrpt (
+    batchrptsysid serial primary key,
+    periodstart date,
+    periodend date,
+    paydate date
+);
+
+-- The item of a pay report for an employee.
+create table if not exists batchrptitem (
+    batchrptitemsysid serial primary key,
+    batchrptsysid int references batchrpt,
+    employeesysid int references employee
+);
+
+-- A file added to an item (the payslip PDF), and the result of its upload.
+create table if not exists batchrptitemadd (
+    batrptitemaddsysid serial primary key,
+    batchrptitemsysid int references batchrptitem,
+    filename varchar(255),
+    filedata bytea,
+    result smallint
+);

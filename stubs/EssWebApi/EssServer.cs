@@ -31,6 +31,7 @@ namespace EssWebApi
             new Dictionary<string, EmployeeWorkPatternView>();
         public readonly Dictionary<string, EmployeeLeaveForecastView> LeaveBalances =
             new Dictionary<string, EmployeeLeaveForecastView>();
+        public readonly Dictionary<string, PayAdvicePDFView> Payslips = new Dictionary<string, PayAdvicePDFView>();
 
         public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
         {
@@ -139,6 +140,11 @@ namespace EssWebApi
                 case "POST /api/leavebalances":
                     return Keep(body, LeaveBalances, x => x.EmpCode + ":" + x.LeaveCode, x => UnknownEmployee(x.EmpCode),
                         ids, errors);
+                case "POST /api/payadvicepdf":
+                    return Keep("[" + body + "]", Payslips, x => x.idPayAdvicePDF.ToString(),
+                        x => x.PayAdvicePDF == null || x.PayAdvicePDF.Length == 0
+                            ? "Payslip " + x.idPayAdvicePDF + " has no PDF"
+                            : UnknownEmployee(x.EmpCode), ids, errors);
                 default:
                     errors.Add("No route " + route);
                     return 404;
