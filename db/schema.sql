@@ -10,7 +10,7 @@ create table if not exists essbatch (
 
 create table if not exists essbatchdetails (
     essbatchdetailssysid serial primary key,
-    essbdbatchsysid int not null references essbatch,
+    essbdbatchsysid int not null,
     essbdtablename varchar(50),
     essbdepesysid int,
     essbdstatus int,
@@ -50,7 +50,7 @@ create table if not exists calendar (
 );
 
 create table if not exists leavepattern (
-    calendarid varchar(50) references calendar,
+    calendarid varchar(50),
     daysincycle int
 );
 
@@ -69,7 +69,7 @@ create table if not exists employee (
 
 -- The leave balance of an employee's leave type as at balancedate.
 create table if not exists leavebalance (
-    employeesysid int references employee,
+    employeesysid int,
     leavecode varchar(10),
     balancedate date,
     preentdays numeric(12, 4) not null default 0,
@@ -95,15 +95,34 @@ create table if not exists batchrpt (
 -- The item of a pay report for an employee.
 create table if not exists batchrptitem (
     batchrptitemsysid serial primary key,
-    batchrptsysid int references batchrpt,
-    employeesysid int references employee
+    batchrptsysid int,
+    employeesysid int
 );
 
 -- A file added to an item (the payslip PDF), and the result of its upload.
 create table if not exists batchrptitemadd (
     batrptitemaddsysid serial primary key,
-    batchrptitemsysid int references batchrptitem,
+    batchrptitemsysid int,
     filename varchar(255),
     filedata bytea,
     result smallint
+);
+
+-- The payroll's leave codes.
+create table if not exists leavecode (
+    leavecode varchar(10) primary key
+);
+
+-- A leave application taken from the portal; lveapprefid is the portal's LeaveApplicationId and
+-- lveappemployeeid the employee's employeeid. A refused application is stored with its error text and
+-- processed 1.
+create table if not exists ileaveapplication (
+    lveapprefid varchar(20) primary key,
+    lveappemployeeid varchar(20),
+    lveappleavecode varchar(10),
+    lveappstartdate date,
+    lveappenddate date,
+    lveapphours numeric(12, 4) not null default 0,
+    processed int not null default 0,
+    errormessage text
 );

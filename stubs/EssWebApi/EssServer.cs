@@ -12,6 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using WebApiViewModels.PayrollViewModels;
+using WebApiViewModels.Utils;
 using WebApiViewModels.ViewModels;
 
 namespace EssWebApi
@@ -32,12 +33,18 @@ namespace EssWebApi
         public readonly Dictionary<string, EmployeeLeaveForecastView> LeaveBalances =
             new Dictionary<string, EmployeeLeaveForecastView>();
         public readonly Dictionary<string, PayAdvicePDFView> Payslips = new Dictionary<string, PayAdvicePDFView>();
+        public readonly List<PortalLeaveApplication> LeaveApplications = new List<PortalLeaveApplication>();
 
         public EssServer(string prefix, string user, string password, string apiKey, string leaveFile)
         {
             _listener.Prefixes.Add(prefix);
             _authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
             _apiKey = apiKey;
+            if (leaveFile != null)
+            {
+                LeaveApplications.AddRange(
+                    JsonConvert.DeserializeObject<List<PortalLeaveApplication>>(File.ReadAllText(leaveFile)));
+            }
         }
 
         public void Start()
@@ -145,6 +152,27 @@ namespace EssWebApi
                         x => x.PayAdvicePDF == null || x.PayAdvicePDF.Length == 0
                             ? "Payslip " + x.idPayAdvicePDF + " has no PDF"
                             : UnknownEmployee(x.EmpCode), ids, errors);
+                case "GET /api/leaveapplications":
+                    var pending = LeaveApplications.Where(x => x.Status == query["status"]).ToList();
+                    ids.AddRange(pending.Select(x => x.LeaveApplicationId.ToString()));
+                    answer = pending;
+                    return 200;
+                case "POST /api/leaveapplications/status":
+                    var update = JsonConvert.DeserializeObject<LeaveApplicationStatusUpdateView>(body);
+                    var application = LeaveApplications.FirstOrDefault(x => x.LeaveApplicationId == update.LeaveApplicationId);
+                    ids.Add(update.LeaveApplicationId + " " + update.ChangeStatus);
+                    if (application == null)
+                    {
+                        errors.Add("Leave application " + update.LeaveApplicationId + " not found");
+                        return 404;
+                    }
+                    if (!Enum.GetNames(typeof(EmployeeEnums.EChangeStatus)).Contains(update.ChangeStatus))
+                    {
+                        errors.Add("Unknown status " + update.ChangeStatus);
+                        return 400;
+                    }
+                    application.Status = update.ChangeStatus;
+                    return 200;
                 default:
                     errors.Add("No route " + route);
                     return 404;
@@ -181,5 +209,13 @@ namespace EssWebApi
         {
             _listener.Close();
         }
+    }
+
+    /// <summary>
+    /// A leave application as the portal holds it, with its status (an EChangeStatus name).
+    /// </summary>
+    public class PortalLeaveApplication : LeaveApplicationView
+    {
+        public string Status { get; set; }
     }
 }

@@ -1,12 +1,4 @@
-using System;
-using System.Collections.Generic;
-using System.Threading.Tasks;
 using EasyPayConnectLib.Data;
-using EasyPayConnectLib.Models;
-using WebApiViewModels;
-using WebApiViewModels.PayrollViewModels;
-using WebApiViewModels.ViewModels;
-using WebApiViewModels.WageEasyViewModels;
 
 namespace EasyPayConnectLib.Controllers
 {
@@ -16,9 +8,12 @@ namespace EasyPayConnectLib.Controllers
         {
         }
 
+        /// <summary>
+        /// Whether the payroll has that leave code.
+        /// </summary>
         public bool IsLeaveCode(string leaveCode)
         {
-            throw new NotImplementedException("issue 10");
+            return Query("select 1 from leavecode where leavecode = ?", r => 1, leaveCode).Count > 0;
         }
     }
 }
