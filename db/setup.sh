@@ -9,7 +9,8 @@ if ! dpkg -s mono-complete postgresql unixodbc odbc-postgresql >/dev/null 2>&1; 
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete postgresql unixodbc odbc-postgresql
 fi
-version=$(pg_lsclusters -h | awk 'NR == 1 { print $1 }')
+version=$(ls /usr/lib/postgresql | sort -V | tail -n 1)
+pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
 pg_ctlcluster "$version" main status >/dev/null || pg_ctlcluster "$version" main start
 as_postgres() { runuser -u postgres -- psql -qAt -v ON_ERROR_STOP=1 "$@"; }
 [ -n "$(as_postgres -c "select 1 from pg_roles where rolname = '$EPE_DB_USER'")" ] ||
