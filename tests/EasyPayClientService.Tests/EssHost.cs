@@ -1,6 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 using EssWebApi;
+using WebApiViewModels.ViewModels;
 
 namespace EasyPayClientService.Tests
 {
@@ -30,6 +31,15 @@ namespace EasyPayClientService.Tests
             var server = new EssServer(Url, User, Password, ApiKey, null);
             server.Start();
             return server;
+        }
+
+        /// <summary>
+        /// Employees 1 and 2 as SendEmployees would have left them on the portal.
+        /// </summary>
+        public static void HoldSentEmployees()
+        {
+            Server.Employees["1"] = new EmployeeView { IdEmployee = 1, EmpCode = "E001", EmployeeName = "Ann Lee" };
+            Server.Employees["2"] = new EmployeeView { IdEmployee = 2, EmpCode = "E002", EmployeeName = "Bob Day" };
         }
 
         public static EpeStandaloneParameters Parameters(string refId, string apiPassword = Password)

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using EasyPayUtilLib;
-using WebApiViewModels.ViewModels;
 using Xunit;
 
 namespace EasyPayClientService.Tests
@@ -19,8 +18,7 @@ namespace EasyPayClientService.Tests
                 "(2, 'AL', '2026-09-30', 3, 4), (2, 'SL', '2026-09-30', 1, 3.5), (2, 'AL', '2099-01-01', 99, 9)");
             EssHost.Server.LeaveBalances.Clear();
             EssHost.Server.Employees.Clear();
-            EssHost.Server.Employees["1"] = new EmployeeView { IdEmployee = 1, EmpCode = "E001", EmployeeName = "Ann Lee" };
-            EssHost.Server.Employees["2"] = new EmployeeView { IdEmployee = 2, EmpCode = "E002", EmployeeName = "Bob Day" };
+            EssHost.HoldSentEmployees();
         }
 
         public void Dispose()

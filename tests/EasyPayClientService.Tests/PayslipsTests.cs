@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using EasyPayUtilLib;
-using WebApiViewModels.ViewModels;
 using Xunit;
 
 namespace EasyPayClientService.Tests
@@ -28,8 +27,7 @@ namespace EasyPayClientService.Tests
                     index < 2 ? Pdf(emp) : null)[0][0]);
             }).ToArray();
             EssHost.Server.Payslips.Clear();
-            EssHost.Server.Employees["1"] = new EmployeeView { IdEmployee = 1, EmpCode = "E001", EmployeeName = "Ann Lee" };
-            EssHost.Server.Employees["2"] = new EmployeeView { IdEmployee = 2, EmpCode = "E002", EmployeeName = "Bob Day" };
+            EssHost.HoldSentEmployees();
         }
 
         public void Dispose()
