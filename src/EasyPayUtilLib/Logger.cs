@@ -15,14 +15,14 @@ namespace EasyPayUtilLib
 
         public static void SetEpeLogPath(string path)
         {
-            _logPath = path;
             File.AppendAllText(path, string.Empty);
+            _logPath = path;
         }
 
         public static void SetEpeDebugPath(string path)
         {
-            _debugPath = path;
             File.AppendAllText(path, string.Empty);
+            _debugPath = path;
         }
 
         public static void LogDebug(string text)

@@ -60,6 +60,10 @@ namespace EasyPayClientService.Tests
             var debug = File.ReadAllText(Path.Combine(workDir, "debug.log"));
             Assert.Contains("Log File           : run.log", debug);
             Assert.Contains("ECS option not found: NoSuchOption", debug);
+
+            Directory.CreateDirectory(Path.Combine(workDir, "adir"));
+            Assert.Equal(4, Run(workDir, "/d epe /u user /p pass /o ConnectApi /l adir", out output));
+            Assert.Contains("Unauthorized", output);
         }
     }
 }
