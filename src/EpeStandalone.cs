@@ -781,43 +781,50 @@ namespace EasyPayClientService
                 _dbContext,
                 new EpeLeaveController(_dbContext)
                 );
-            var batch = leaveController.CreateOrUpdateBatch("", Constants.ESSUpdateLeaveStatus, 0, string.Empty);
-            List<EpeiLeaveApplication> list = leaveController.GetILeaveApplications(refIds);
-            List<Task<int>> tasks = new List<Task<int>>();
-            using (var semaphore = new System.Threading.SemaphoreSlim(Constants.MaxConCurrenctRequests))
+            try
             {
-
-                foreach (var app in list)
+                var batch = leaveController.CreateOrUpdateBatch("", Constants.ESSUpdateLeaveStatus, 0, string.Empty);
+                List<EpeiLeaveApplication> list = leaveController.GetILeaveApplications(refIds);
+                List<Task<int>> tasks = new List<Task<int>>();
+                using (var semaphore = new System.Threading.SemaphoreSlim(Constants.MaxConCurrenctRequests))
                 {
-                    EpeEmployee emp = null;
-                    // Applications whose employee cannot be resolved are skipped without a task.
-                    // They still count in totalCount, so the batch will not be marked 1.
-                    if (!leaveController.EmployeeIdDict.TryGetValue(app.LveAppEmployeeId, out emp))
-                    {
-                        Logger.LogError("Employee Id (" + app.LveAppEmployeeId + ") not found.");
-                        continue;
-                    }
 
-                    var statusView = new LeaveApplicationStatusUpdateView
+                    foreach (var app in list)
                     {
-                        LeaveApplicationId = int.Parse(app.LveAppRefId),
-                        EmpCode = emp.EmployeeSysId.ToString(),
-                        ChangeStatus = GetChangeStatus(app),
-                        ChangeStatusDate = DateTime.Today,
-                        ChangeStatusDateTime = DateTime.Today
-                    };
-                    semaphore.Wait();
-                    tasks.Add(PostApplicationStatus(batch, null, statusView, semaphore));
+                        EpeEmployee emp = null;
+                        // Applications whose employee cannot be resolved are skipped without a task.
+                        // They still count in totalCount, so the batch will not be marked 1.
+                        if (!leaveController.EmployeeIdDict.TryGetValue(app.LveAppEmployeeId, out emp))
+                        {
+                            Logger.LogError("Employee Id (" + app.LveAppEmployeeId + ") not found.");
+                            continue;
+                        }
+
+                        var statusView = new LeaveApplicationStatusUpdateView
+                        {
+                            LeaveApplicationId = int.Parse(app.LveAppRefId),
+                            EmpCode = emp.EmployeeSysId.ToString(),
+                            ChangeStatus = GetChangeStatus(app),
+                            ChangeStatusDate = DateTime.Today,
+                            ChangeStatusDateTime = DateTime.Today
+                        };
+                        semaphore.Wait();
+                        tasks.Add(PostApplicationStatus(batch, null, statusView, semaphore));
+                    }
+                    var postTasks = tasks.ToArray();
+                    System.Threading.Tasks.Task.WaitAll(postTasks);
                 }
-                var postTasks = tasks.ToArray();
-                System.Threading.Tasks.Task.WaitAll(postTasks);
+                foreach (var postTask in tasks)
+                {
+                    successCount += postTask.Result;
+                }
+                Logger.LogFooter(Constants.ESSUpdateLeaveStatus, totalCount, successCount, 0, start);
+                leaveController.UpdateBatch(batch, (totalCount == successCount ? 1 : 0), string.Empty);
             }
-            foreach (var postTask in tasks)
+            finally
             {
-                successCount += postTask.Result;
+                leaveController.Dispose();
             }
-            Logger.LogFooter(Constants.ESSUpdateLeaveStatus, totalCount, successCount, 0, start);
-            leaveController.UpdateBatch(batch, (totalCount == successCount ? 1 : 0), string.Empty);
 
             return McsSaExitCode.McsSaNoError;
         }

@@ -131,7 +131,7 @@ namespace EasyPayConnectLib.Controllers
                 status, message, detailId);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Connection.Dispose();
         }

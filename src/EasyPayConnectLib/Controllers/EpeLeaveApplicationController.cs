@@ -20,6 +20,15 @@ namespace EasyPayConnectLib.Controllers
         }
 
         /// <summary>
+        /// Disposes the leave controller that it was handed too, whose connection nothing else closes.
+        /// </summary>
+        public override void Dispose()
+        {
+            _leaveController.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>
         /// Every employee by EmployeeId, read once.
         /// </summary>
         public Dictionary<string, EpeEmployee> EmployeeIdDict
