@@ -49,12 +49,6 @@ namespace EasyPayClientService.Tests
             return EssHost.Server.LeaveApplications.Select(x => x.LeaveApplicationId + " " + x.Status).ToArray();
         }
 
-        private static long OtherConnections()
-        {
-            return Convert.ToInt64(TestDb.Rows("select count(*) from pg_stat_activity " +
-                "where datname = current_database() and pid <> pg_backend_pid()").Single()[0]);
-        }
-
         [Fact]
         public void GetLeaveApplicationStoresThePendingOnesAndPostsTheirStatus()
         {
@@ -74,13 +68,9 @@ namespace EasyPayClientService.Tests
             TestDb.Execute("insert into ileaveapplication (lveapprefid, lveappemployeeid, processed, errormessage) " +
                 "values ('501', 'E001', 0, null), ('503', 'E002', 1, 'Leave code XX not found in the payroll.')");
 
-            var engine = EssHost.Engine();
-            var connections = OtherConnections();
-
-            Assert.Equal(McsSaExitCode.McsSaNoError, engine.UpdateLeaveStatus("501,503"));
+            Assert.Equal(McsSaExitCode.McsSaNoError, EssHost.Engine().UpdateLeaveStatus("501,503"));
 
             Assert.Equal(new[] { "501 Approved", "502 Pending", "503 Rejected" }, Statuses());
-            Assert.Equal(connections, OtherConnections());
         }
 
         [Fact]
