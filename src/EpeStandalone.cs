@@ -666,10 +666,10 @@ namespace EasyPayClientService
                             // starts. The producer therefore blocks once the limit is reached.
                             foreach (var empView in empViewList)
                             {
-                                var empLeaveBal = lvebalController.GetEmployeeLeaveForecasts((int)empView.Id, DateTime.Today,
+                                var empLeaveBal = lvebalController.GetEmployeeLeaveForecasts(empView.Id, DateTime.Today,
                                     (empViewList.Count() == 1));
 
-                                var emp = lvebalController.EmployeeDict[(int) empView.Id];
+                                var emp = lvebalController.EmployeeDict[empView.Id];
                                 if (empLeaveBal != null && empLeaveBal.Any())
                                 {
                                     semaphore.Wait();

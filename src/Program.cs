@@ -91,12 +91,12 @@ namespace EasyPayClientService
 
                         // The debug and log paths are set before the first log call so that the
                         // parameter dump below goes to the requested files.
-                        if (string.IsNullOrEmpty((argsProg.DebugPath)) == false)
+                        if (string.IsNullOrEmpty(argsProg.DebugPath) == false)
                         {
                             Logger.SetEpeDebugPath(argsProg.DebugPath);
                         }
 
-                        if (string.IsNullOrEmpty((argsProg.LogPath)) == false)
+                        if (string.IsNullOrEmpty(argsProg.LogPath) == false)
                         {
                             Logger.SetEpeLogPath(argsProg.LogPath);
                         }
