@@ -686,10 +686,9 @@ namespace EasyPayClientService
                             pageIndex++;
                             empViewList = empController.GetWeEmployeesBasic(empIdList, pageIndex, pageSize).Items;
                         } //end while
-                        var postTasks = tasks.ToArray();
                         // All posts must finish before the semaphore is disposed at the end of the
                         // using block. Otherwise a late Release would hit a disposed semaphore.
-                        System.Threading.Tasks.Task.WaitAll(postTasks);
+                        System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
                     }
                     foreach (var postTask in tasks)
                     {
@@ -811,8 +810,7 @@ namespace EasyPayClientService
                         semaphore.Wait();
                         tasks.Add(PostApplicationStatus(batch, null, statusView, semaphore));
                     }
-                    var postTasks = tasks.ToArray();
-                    System.Threading.Tasks.Task.WaitAll(postTasks);
+                    System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
                 }
                 foreach (var postTask in tasks)
                 {
@@ -894,8 +892,7 @@ namespace EasyPayClientService
                         // this row, not create a new one.
                         tasks.Add(PostApplicationStatus(null, detail, statusView, semaphore));
                     }
-                    var postTasks = tasks.ToArray();
-                    System.Threading.Tasks.Task.WaitAll(postTasks);
+                    System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
                 }
                 foreach (var postTask in tasks)
                 {
@@ -948,12 +945,11 @@ namespace EasyPayClientService
                         var idEmp = item.Split('.');
                         var leaveAppId = int.Parse(idEmp[0]);
                         var empCode = idEmp[1];
-                        var changeStatus = EChangeStatus.Pending.ToString();
                         var statusView = new LeaveApplicationStatusUpdateView
                         {
                             LeaveApplicationId = leaveAppId,
                             EmpCode = empCode,
-                            ChangeStatus = changeStatus,
+                            ChangeStatus = EChangeStatus.Pending.ToString(),
                             ChangeStatusDate = DateTime.Today,
                             ChangeStatusDateTime = DateTime.Today,
                             ErrorMessage = string.Empty
@@ -961,8 +957,7 @@ namespace EasyPayClientService
                         semaphore.Wait();
                         tasks.Add(PostApplicationStatus(null, null, statusView, semaphore));
                     }
-                    var postTasks = tasks.ToArray();
-                    System.Threading.Tasks.Task.WaitAll(postTasks);
+                    System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
                 }
                 foreach (var postTask in tasks)
                 {
@@ -1013,7 +1008,7 @@ namespace EasyPayClientService
                     {
                         message = "GetLeaveApplicationById failed for " + statusView.LeaveApplicationId + ".  " +
                             "Error: " + response.ErrorMessages;
-                    };
+                    }
                     if (success != 1)
                     {
                         Logger.LogError(message);
@@ -1123,8 +1118,7 @@ namespace EasyPayClientService
                             semaphore.Wait();
                             tasks.Add(PostApplicationStatus(batch, null, statusView, semaphore));
                         }
-                        var postTasks = tasks.ToArray();
-                        System.Threading.Tasks.Task.WaitAll(postTasks);
+                        System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
                     }
                     foreach (var postTask in tasks)
                     {
@@ -1635,8 +1629,7 @@ namespace EasyPayClientService
                             tasks.Add(PostPayslip(batch, payInfo, viewData.Item1, viewData.Item2, semaphore));
                         }
 
-                        var postTasks = tasks.ToArray();
-                        System.Threading.Tasks.Task.WaitAll(postTasks);
+                        System.Threading.Tasks.Task.WaitAll(tasks.ToArray());
                     }
 
                     foreach (var postTask in tasks)
