@@ -601,13 +601,13 @@ namespace EasyPayClientService
                     // Each task opens its own controller on the shared context. The employee is
                     // marked as sent only on success, but a detail row is written either way, with
                     // status 1 or 0.
-                    using (var empController = new EpeLeaveBalanceController(_dbContext))
+                    using (var lvebalController = new EpeLeaveBalanceController(_dbContext))
                     {
                         if (result == 1)
                         {
-                            empController.UpdateLeaveBatch(emp.EmployeeSysId, batch.ESSBatchSysID).Wait();
+                            lvebalController.UpdateLeaveBatch(emp.EmployeeSysId, batch.ESSBatchSysID).Wait();
                         }
-                        empController.CreateBatchDetail(batch, Constants.ESSEmployeeTable, emp.EmployeeSysId,
+                        lvebalController.CreateBatchDetail(batch, Constants.ESSEmployeeTable, emp.EmployeeSysId,
                             result, resultMsg).Wait();
                     }
                 }
